@@ -331,4 +331,18 @@ namespace TorvoZo.ElectronicPayment
 		
         private String serviceCode = String.Empty;
     }
+
+    /// <summary>
+    /// An amount to be refunded, the item of a <see cref="RefundCollection"/>.
+    /// </summary>	
+	public class Refund : Payment
+	{
+        /// <summary>
+        /// Initializes a new instance of the Refund class.
+        /// </summary>
+        /// <param name="amount">The amount to refund.</param>
+		public Refund(decimal amount)
+			: base(amount)
+		{ }
+	}
 }
