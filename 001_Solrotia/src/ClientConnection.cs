@@ -93,10 +93,11 @@ namespace Solrotia
             	else
 					cc.OnError ("ClientConnection closed by remote host");
          	}
-         	catch ( ObjectDisposedException )
+         	catch ( Exception e ) when ( e is ObjectDisposedException ||
+         	                             ( e as SocketException )?.SocketErrorCode == SocketError.OperationAborted )
          	{
-         		// Raised after Close disposes the socket while a read is pending; it is not
-         		// reported as an error.
+         		// Raised after Close disposes the socket while a read is pending (as an aborted
+         		// operation on newer runtimes); it is not reported as an error.
          		Debug.WriteLine( "ReceiveCallback : socket disposed" );
          	}
          	catch ( Exception e )

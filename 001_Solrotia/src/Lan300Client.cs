@@ -277,7 +277,9 @@ namespace Solrotia
 				
 				lock ( res )
 				{
-					if ( !Monitor.Wait( res, TimeSpan.FromSeconds( timeoutSec ) ) )
+					// An answer that came before this lock was taken has already been pulsed, so
+					// it is not waited for.
+					if ( res.response == null && res.error == null && !Monitor.Wait( res, TimeSpan.FromSeconds( timeoutSec ) ) )
 					{
 						// A timeout is treated as a dead link: it drops the connection, fails the
 						// other pending requests and arms a reconnect.
@@ -475,6 +477,8 @@ namespace Solrotia
 		
 		public void Dispose()
 		{
+			// A retry armed before disposal must not reconnect the disposed client.
+			_reconnectTimer.Change( Timeout.Infinite, Timeout.Infinite );
 			Close( true );
 		}
 		

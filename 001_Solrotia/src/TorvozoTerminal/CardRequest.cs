@@ -31,7 +31,7 @@ namespace Solrotia.TorvozoTerminal
 					toXml(xmlWriter, customerCard.ElectronicData);
 					writeElement(xmlWriter, TAG_EXPIRYDATE, convertExpiry(customerCard.ExpiryDate));
 					toXml(xmlWriter, customerCard.Issuer);
-					writeElement(xmlWriter, TAG_ALLOWSPARTIALPAYMENT, customerCard.AllowsPartialPayment);
+					writeElement(xmlWriter, TAG_ALLOWSPARTIALPAYMENT, customerCard.AllowsPartialPayment ? 1 : 0);
 					toXml(xmlWriter, customerCard.Value);
 					break;
 
@@ -42,7 +42,7 @@ namespace Solrotia.TorvozoTerminal
 					toXml(xmlWriter, ePurseCard.ElectronicData);
 					writeElement(xmlWriter, TAG_EXPIRYDATE, convertExpiry(ePurseCard.ExpiryDate));
 					toXml(xmlWriter, ePurseCard.Issuer);
-					writeElement(xmlWriter, TAG_ALLOWSPARTIALPAYMENT, ePurseCard.AllowsPartialPayment);
+					writeElement(xmlWriter, TAG_ALLOWSPARTIALPAYMENT, ePurseCard.AllowsPartialPayment ? 1 : 0);
 					toXml(xmlWriter, ePurseCard.Value);
 					break;
 
