@@ -22,6 +22,8 @@ namespace Solrotia
 		private byte[] buffer_ = new byte[4096];
 		private Queue sendQueue_ = new Queue();
 		private bool sending_ = false;
+		// Set by Close, so a read that ends because of it is not reported as an error.
+		private volatile bool closed_ = false;
 		
 		public delegate void OnReceiveHandler( byte[] data, int dataSize );
 		public event OnReceiveHandler OnReceive;
@@ -42,6 +44,7 @@ namespace Solrotia
 			// previous socket.
 			sending_ = false;
 			sendQueue_.Clear();
+			closed_ = false;
 			
 			socket_ = new Socket( AddressFamily.InterNetwork,
 			                      SocketType.Stream, ProtocolType.Tcp );
@@ -56,6 +59,7 @@ namespace Solrotia
 			try
 			{
 				if ( socket_ == null ) return;
+				closed_ = true;
 				// Shutdown is skipped for a forced close; exceptions from either call are
 				// swallowed so closing a dead socket never throws.
 				if ( gracefully ) socket_.Shutdown( SocketShutdown.Both );
@@ -90,14 +94,13 @@ namespace Solrotia
             		                         cc.buffer_.Length, SocketFlags.None,
             		                         new AsyncCallback( ReceiveCallback ), cc );
             	}
-            	else
+            	else if ( !cc.closed_ )
 					cc.OnError ("ClientConnection closed by remote host");
          	}
-         	catch ( Exception e ) when ( e is ObjectDisposedException ||
-         	                             ( e as SocketException )?.SocketErrorCode == SocketError.OperationAborted )
+         	catch ( Exception e ) when ( e is ObjectDisposedException || cc.closed_ )
          	{
-         		// Raised after Close disposes the socket while a read is pending (as an aborted
-         		// operation on newer runtimes); it is not reported as an error.
+         		// Raised after Close disposes the socket while a read is pending; it is not
+         		// reported as an error.
          		Debug.WriteLine( "ReceiveCallback : socket disposed" );
          	}
          	catch ( Exception e )

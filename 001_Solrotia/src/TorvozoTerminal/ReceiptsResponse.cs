@@ -38,9 +38,9 @@ namespace Solrotia.TorvozoTerminal
 				}
 			}
 
-			// One receipt is enough; the other stays null inside the returned Receipts.
+			// One receipt is enough; the other is the empty receipt, which the dump leaves out.
 			if (null != customerReceipt || null != dealerReceipt) {
-				return new Receipts(customerReceipt, dealerReceipt);
+				return new Receipts(customerReceipt ?? Receipt.EmptyReceipt, dealerReceipt ?? Receipt.EmptyReceipt);
 			} else {
 				return null;
 			}
