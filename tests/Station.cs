@@ -18,6 +18,7 @@ namespace Tests
         private readonly List<string> events_ = new List<string>();
 
         public ConfirmationResult Confirmation = ConfirmationResult.Confirmed;
+        public string DeviceId;
         public readonly List<string> Choices = new List<string>();
 
         public Station()
@@ -62,7 +63,7 @@ namespace Tests
         {
             for (int i = 0; i < keysAndValues.Length; i += 2)
                 Terminal.SetParameter(new Parameter(keysAndValues[i], keysAndValues[i + 1]));
-            return Terminal.BeginInstall(new TerminalConfiguration { CommunicationChannel = channel, DeviceId = "Station1" });
+            return Terminal.BeginInstall(new TerminalConfiguration { CommunicationChannel = channel, DeviceId = DeviceId });
         }
 
         /// <summary>

@@ -6,7 +6,6 @@ using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
-using System.Net;
 using System.Net.Sockets;
 using System.Text;
 using System.Threading;
@@ -22,91 +21,29 @@ namespace DeviceSimulator
     /// A LAN300 on 127.0.0.1:port: one driver connection at a time, requests handled each on its
     /// own task, so a Cncl reaches a running Dbt.
     /// </summary>
-    public class Lan300Simulator : IDisposable
+    public class Lan300Simulator : StandIn
     {
         /// <summary>
         /// Amounts above this are declined with rejection code 51.
         /// </summary>
         public const decimal LIMIT = 1000m;
 
-        private readonly int port_;
         private readonly string cardNumber_;
-        private TcpListener listener_;
-        private Socket connection_;
-        private readonly object sendSync_ = new object();
         private int nextSeq_ = 5000;
         private int nextNumber_ = 100;
-        private volatile bool cancelled_;
         private readonly ConcurrentDictionary<int, TaskCompletionSource<string>> pending_ = new ConcurrentDictionary<int, TaskCompletionSource<string>>();
-
-        /// <summary>
-        /// Every line the device prints: requests it got, parameters, log lines.
-        /// </summary>
-        public event Action<string> Print;
-
-        /// <summary>
-        /// How long the customer takes at the device, in milliseconds.
-        /// </summary>
-        public int CustomerMomentMs = 1000;
 
         /// <summary>
         /// The parameters the driver set, in order.
         /// </summary>
         public readonly List<Parameter> Parameters = new List<Parameter>();
 
-        public Lan300Simulator(int port, string cardNumber)
+        public Lan300Simulator(int port, string cardNumber) : base(port)
         {
-            port_ = port;
             cardNumber_ = cardNumber;
         }
 
-        public void Start()
-        {
-            listener_ = new TcpListener(IPAddress.Loopback, port_);
-            listener_.Start();
-            Task.Run(acceptLoop);
-        }
-
-        /// <summary>
-        /// Stops listening and drops the driver's connection.
-        /// </summary>
-        public void Dispose()
-        {
-            listener_.Stop();
-            Socket connection = connection_;
-            if (connection != null)
-                connection.Close();
-        }
-
-        private void print(string format, params object[] args)
-        {
-            Action<string> print = Print;
-            if (print != null)
-                print(String.Format(format, args));
-        }
-
-        private async Task acceptLoop()
-        {
-            try
-            {
-                while (true)
-                {
-                    Socket socket = await listener_.AcceptSocketAsync();
-                    Socket old = connection_;
-                    connection_ = socket;
-                    if (old != null)
-                        old.Close();
-                    Thread reader = new Thread(() => readLoop(socket)) { IsBackground = true };
-                    reader.Start();
-                }
-            }
-            catch (Exception)
-            {
-                // the listener was stopped
-            }
-        }
-
-        private void readLoop(Socket socket)
+        protected override void readLoop(Socket socket)
         {
             Lan300Client.PackageParser parser = new Lan300Client.PackageParser();
             parser.Reset();
@@ -126,14 +63,8 @@ namespace DeviceSimulator
 
         private void send(int seq, string type, string body)
         {
-            byte[] frame = Lan300Client.PackageParser.encode(
-                Lan300Client.TransportDecoder.encode(Lan300Client.MessageDecoder.encode(seq, type, body)));
-            lock (sendSync_)
-            {
-                Socket connection = connection_;
-                if (connection != null)
-                    connection.Send(frame);
-            }
+            send(Lan300Client.PackageParser.encode(
+                Lan300Client.TransportDecoder.encode(Lan300Client.MessageDecoder.encode(seq, type, body))));
         }
 
         /// <summary>
@@ -241,26 +172,13 @@ namespace DeviceSimulator
         /// </summary>
         private Card ownCard()
         {
-            string yymm = "3" + cardNumber_[cardNumber_.Length - 1] + "12";
-            MagneticTracks tracks = new MagneticTracks("B" + cardNumber_ + "^TEST/CARD^" + yymm + "101",
-                cardNumber_ + "=" + yymm + "101", String.Empty);
-            return new CreditCard(tracks)
+            string yymm = OwnCard.ExpiryYYMM(cardNumber_);
+            return new CreditCard(new MagneticTracks(OwnCard.Track1(cardNumber_), OwnCard.Track2(cardNumber_), String.Empty))
             {
                 Number = cardNumber_,
                 ExpiryDate = yymm.Substring(2) + "/" + yymm.Substring(0, 2),
-                Issuer = new CardIssuer(issuer(cardNumber_))
+                Issuer = new CardIssuer(OwnCard.Issuer(cardNumber_))
             };
-        }
-
-        private static string issuer(string number)
-        {
-            switch (number[0])
-            {
-                case '3': return "AMEX";
-                case '4': return "VISA";
-                case '5': return "MC";
-                default: return "CARD";
-            }
         }
 
         private static string cardXml(Card card)
@@ -303,8 +221,7 @@ namespace DeviceSimulator
                 rejection = "<RjctCode>1</RjctCode><CDspTxt>Refund not confirmed</CDspTxt>";
             }
 
-            Thread.Sleep(CustomerMomentMs);
-            if (cancelled_)
+            if (!customerMoment())
                 rejection = "<RjctCode>2</RjctCode><CDspTxt>Cancelled</CDspTxt>";
             else if (rejection == null && amount > LIMIT)
                 rejection = "<RjctCode>51</RjctCode><CDspTxt>Declined</CDspTxt>";

@@ -255,7 +255,7 @@ namespace Solrotia.TorvozoTerminal
                 paidBy.Issuer = new CardIssuer(reply.CardType ?? String.Empty);
                 result = new TransactionDoneResult(type)
                 {
-                    Amount = reply.Amount / 100m,
+                    Amount = reply.Amount * 0.01m,
                     AuthorizationNumber = reply.AuthCode,
                     Card = paidBy
                 };
