@@ -22,7 +22,7 @@ namespace Solrotia
 		private byte[] buffer_ = new byte[4096];
 		private Queue sendQueue_ = new Queue();
 		private bool sending_ = false;
-		// Set by Close, so a read that ends because of it is not reported as an error.
+		// Set by Close, so a read or send that ends because of it is not reported as an error.
 		private volatile bool closed_ = false;
 		
 		public delegate void OnReceiveHandler( byte[] data, int dataSize );
@@ -153,7 +153,7 @@ namespace Solrotia
 	         			cc.sending_ = false;
 	         	}
          	}
-			catch ( ObjectDisposedException )
+			catch ( Exception e ) when ( e is ObjectDisposedException || cc.closed_ )
          	{
 				Debug.WriteLine( "[TorvozoTerminal] SendCallback : socket disposed" );
 				// ignore
