@@ -50,12 +50,14 @@ namespace Tests
         }
 
         [Fact]
-        public void PurseCardIsReadBackAndNeedsItsNumber()
+        public void PurseAndCustomerCardsAreReadBackAndAPurseNeedsItsNumber()
         {
-            var purse = new ElectronicPurseCard("77", "01/30", CardIssuer.Unknown) { AllowsPartialPayment = true, Value = new CardValue(5m) };
+            var purse = new ElectronicPurseCard("77", "01/30", CardIssuer.Unknown) { Value = new CardValue(5m) };
             var back = Assert.IsType<ElectronicPurseCard>(read(write(purse)));
             Assert.Equal("77", back.Number);
             Assert.Equal(5m, back.Value.Current);
+            var customer = new CustomerCard(ElectronicData.None) { Number = "9", AllowsPartialPayment = true };
+            Assert.True(Assert.IsType<CustomerCard>(read(write(customer))).AllowsPartialPayment);
 
             var noNumber = new ElectronicPurseCard(null, "01/30", CardIssuer.Unknown);
             var error = Assert.Throws<XmlMessageHandler.Exception>(() => read(write(noNumber)));
@@ -81,6 +83,7 @@ namespace Tests
             Assert.Equal(new DateTime(2026, 1, 2, 3, 4, 5), done.Timestamp);
             Assert.Equal("paid", done.Receipts.CustomerReceipt.Body);
             Assert.True(done.Receipts.CustomerReceipt.SeparatePrintout);
+            Assert.DoesNotContain("DealerReceipt", done.ToExtendedString());
         }
 
         [Fact]
