@@ -138,7 +138,7 @@ namespace Tests
         }
 
         [Fact]
-        public void CancelEndsARunningDebit()
+        public async Task CancelEndsARunningDebit()
         {
             install();
             device_.CustomerMomentMs = 5000;
@@ -147,7 +147,7 @@ namespace Tests
             Assert.True(station_.WaitFor("Choice"));
             station_.Terminal.Cancel();
 
-            var result = Assert.IsType<TransactionFailedResult>(debit.Result);
+            var result = Assert.IsType<TransactionFailedResult>(await debit);
             Assert.Equal("Cancelled", result.CustomerDisplayText);
         }
 

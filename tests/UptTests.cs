@@ -137,7 +137,7 @@ namespace Tests
         }
 
         [Fact]
-        public void ReadyStateFollowsTheDeviceAndTheCommsCheck()
+        public async Task ReadyStateFollowsTheDeviceAndTheCommsCheck()
         {
             install();
             Assert.True(station_.WaitFor("ReadyChanged"));
@@ -149,12 +149,12 @@ namespace Tests
             Assert.False(station_.Terminal.IsTerminalReady());
             Assert.True(station_.WaitFor("ReadyChanged", 2));
 
-            Assert.IsType<TransactionDoneResult>(debit.Result);
+            Assert.IsType<TransactionDoneResult>(await debit);
             Assert.True(station_.WaitFor("ReadyChanged", 3));
         }
 
         [Fact]
-        public void CancelEndsARunningDebit()
+        public async Task CancelEndsARunningDebit()
         {
             install();
             device_.CustomerMomentMs = 5000;
@@ -163,7 +163,7 @@ namespace Tests
             Assert.True(station_.WaitFor("CardInserted"));
             station_.Terminal.Cancel();
 
-            var result = Assert.IsType<TransactionFailedResult>(debit.Result);
+            var result = Assert.IsType<TransactionFailedResult>(await debit);
             Assert.Equal("Cancelled", result.CustomerDisplayText);
         }
 
