@@ -20,6 +20,7 @@ namespace Solrotia.TorvozoTerminal
     public class UPTTerminal : ISolrotiaTerminal
     {
         private static readonly object _logSync = new object();
+        private static readonly string _logPath = Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), "DeviceLog.txt");
 
         private readonly IBaseTerminal _terminal;
         private readonly UPTConfig _config = new UPTConfig();
@@ -407,10 +408,9 @@ namespace Solrotia.TorvozoTerminal
         {
             try
             {
-                string path = Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), "DeviceLog.txt");
                 lock (_logSync)
                 {
-                    File.AppendAllText(path, String.Format(CultureInfo.InvariantCulture, "{0:yyyy-MM-dd HH:mm:ss.fff} {1} {2}{3}",
+                    File.AppendAllText(_logPath, String.Format(CultureInfo.InvariantCulture, "{0:yyyy-MM-dd HH:mm:ss.fff} {1} {2}{3}",
                         DateTime.Now, level, message, Environment.NewLine));
                 }
             }
