@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Xml;
 using Solrotia.TorvozoTerminal;
@@ -52,10 +53,11 @@ namespace Tests
         [Fact]
         public void PurseAndCustomerCardsAreReadBackAndAPurseNeedsItsNumber()
         {
-            var purse = new ElectronicPurseCard("77", "01/30", CardIssuer.Unknown) { Value = new CardValue(5m) };
+            var purse = new ElectronicPurseCard("77", "01/30", CardIssuer.Unknown) { Value = new CardValue(5m), AllowsPartialPayment = true };
             var back = Assert.IsType<ElectronicPurseCard>(read(write(purse)));
             Assert.Equal("77", back.Number);
             Assert.Equal(5m, back.Value.Current);
+            Assert.True(back.AllowsPartialPayment);
             var customer = new CustomerCard(ElectronicData.None) { Number = "9", AllowsPartialPayment = true };
             Assert.True(Assert.IsType<CustomerCard>(read(write(customer))).AllowsPartialPayment);
 
@@ -84,6 +86,43 @@ namespace Tests
             Assert.Equal("paid", done.Receipts.CustomerReceipt.Body);
             Assert.True(done.Receipts.CustomerReceipt.SeparatePrintout);
             Assert.DoesNotContain("DealerReceipt", done.ToExtendedString());
+        }
+
+        [Fact]
+        public void UnknownElementRightBeforeAFieldDoesNotHideIt()
+        {
+            var done = Assert.IsType<TransactionDoneResult>(TransactionResponse.fromXml(
+                "<Dbt><TrnRslt><clss>TrnDoneRslt</clss><X/><Amt>12</Amt><Cd><clss>CrdtCd</clss><X>1</X><Num>4111</Num>" +
+                "<EData><clss>MagTrks</clss><X/><Trk2>4111=4912</Trk2></EData><Issr><X/><Abbr>VISA</Abbr></Issr></Cd>" +
+                "<Rcpts><X/><CRcpt><X/><Body>paid</Body></CRcpt></Rcpts></TrnRslt></Dbt>"));
+
+            Assert.Equal(12m, done.Amount);
+            Assert.Equal("4111", done.Card.Number);
+            Assert.Equal("4111=4912", ((MagneticTracks)done.Card.ElectronicData).Track2);
+            Assert.Equal("VISA", done.Card.Issuer.Abbreviation);
+            Assert.Equal("paid", done.Receipts.CustomerReceipt.Body);
+            Assert.Equal("A1", ReadCardResponse.fromXml("<RdCd><RdCdRslt><X/><AthNum>A1</AthNum></RdCdRslt></RdCd>").AuthorizationNumber);
+        }
+
+        [Fact]
+        public void AmountsKeepAPointUnderACommaCulture()
+        {
+            CultureInfo culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                Assert.Contains("<Amt>12.50</Amt>", TransactionRequest.toXml(TransactionType.Debit, new TransactionData(12.50m), null));
+                var done = Assert.IsType<TransactionDoneResult>(TransactionResponse.fromXml(
+                    "<Dbt><TrnRslt><clss>TrnDoneRslt</clss><Amt>12.50</Amt><FCrrcyAmt>3.25</FCrrcyAmt></TrnRslt></Dbt>"));
+                Assert.Equal(12.50m, done.Amount);
+                Assert.Equal(3.25m, done.ForeignCurrencyAmount);
+                var purse = new ElectronicPurseCard("77", "01/30", CardIssuer.Unknown) { Value = new CardValue(5.5m) };
+                Assert.Equal(5.5m, ((ElectronicPurseCard)read(write(purse))).Value.Current);
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
         }
 
         [Fact]

@@ -81,10 +81,10 @@ namespace Solrotia.TorvozoTerminal
 						case TAG_VALUE:
 							cardValue = ValueResponse.fromXml(reader.ReadSubtree());
 							break;
-						// continue rather than break: Skip already moves past the element, so the
-						// loop must not step over the next sibling too.
+						// Closing a subtree of the unknown element leaves the reader on its end tag,
+						// so the loop's Read lands on the next sibling and does not step over it.
 						default:
-							reader.Skip();
+							reader.ReadSubtree().Close();
 							continue;
 					}
 				}
@@ -176,6 +176,7 @@ namespace Solrotia.TorvozoTerminal
 
                         ElectronicPayment.ElectronicPurseCard card = new ElectronicPayment.ElectronicPurseCard(cardNumber, expiryDate, issuer);
                         card.ElectronicData = electronicData;
+                        card.AllowsPartialPayment = allowsPartialPayment;
 
                         if(cardValue != null)
                             card.Value = cardValue;
@@ -225,7 +226,7 @@ namespace Solrotia.TorvozoTerminal
 							    track3Data = readElementAsString(reader);
 							    break;
                             default:
-                                reader.Skip();
+                                reader.ReadSubtree().Close();
                                 continue;
 					    }
 				    }
@@ -269,7 +270,7 @@ namespace Solrotia.TorvozoTerminal
 							    issuerName = readElementAsString(reader);
 							    break;
 						    default:
-							    reader.Skip();
+							    reader.ReadSubtree().Close();
 							    continue;
 					    }
 				    }
@@ -305,7 +306,7 @@ namespace Solrotia.TorvozoTerminal
 							    current = readElementAsDecimal(reader);
 							    break;
 						    default:
-							    reader.Skip();
+							    reader.ReadSubtree().Close();
 							    continue;
 					    }
 				    }

@@ -62,7 +62,7 @@ namespace Solrotia.TorvozoTerminal
 							result.RejectionCode = readElementAsInt(reader);
 							break;
 						default:
-							reader.Skip();
+							reader.ReadSubtree().Close();
 							continue;
 					}
 				}

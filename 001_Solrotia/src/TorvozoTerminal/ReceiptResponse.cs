@@ -32,7 +32,7 @@ namespace Solrotia.TorvozoTerminal
 							break;
 
 						default:
-							reader.Skip();
+							reader.ReadSubtree().Close();
 							continue;
 					}
 				}

@@ -32,7 +32,7 @@ namespace Solrotia.TorvozoTerminal
 							dealerReceipt=ReceiptResponse.fromXml(reader.ReadSubtree());
 							break;
 						default:
-							reader.Skip();
+							reader.ReadSubtree().Close();
 							break;
 					}
 				}

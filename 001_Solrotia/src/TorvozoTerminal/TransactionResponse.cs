@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Xml;
 
@@ -67,9 +68,9 @@ namespace Solrotia.TorvozoTerminal
 							operatorDisplayText = readElementAsString(reader);
 							break;
 						case TAG_AMOUNT:
-							// Parsed with the current culture, unlike the timestamp, so the
-							// decimal separator depends on the machine.
-							amount = decimal.Parse(readElementAsString(reader));
+							// Parsed with the invariant culture, like the timestamp, so the
+							// decimal separator does not depend on the machine.
+							amount = decimal.Parse(readElementAsString(reader), CultureInfo.InvariantCulture);
 							break;
 						case TAG_REJECTIONCODE:
 							rejectionCode = readElementAsInt(reader);
@@ -84,7 +85,7 @@ namespace Solrotia.TorvozoTerminal
 							foreignCurrencyAbbreviation = readElementAsString(reader);
 							break;
 						case TAG_FOREIGNCURRENCYAMOUNT:
-							foreignCurrencyAmount = decimal.Parse(readElementAsString(reader));
+							foreignCurrencyAmount = decimal.Parse(readElementAsString(reader), CultureInfo.InvariantCulture);
 							break;
 						case TAG_SERVICECODE:
 							serviceCode = readElementAsString(reader);
@@ -102,7 +103,7 @@ namespace Solrotia.TorvozoTerminal
 							receipts = ReceiptsResponse.fromXml(reader.ReadSubtree());
 							break;
 						default:
-							reader.Skip();
+							reader.ReadSubtree().Close();
 							continue;
 					}
 				}

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Xml;
 
 namespace Solrotia.TorvozoTerminal
@@ -274,9 +275,8 @@ namespace Solrotia.TorvozoTerminal
 		protected static decimal readElementAsDecimal(XmlReader xmlReader) 
 		{
 			xmlReader.ReadStartElement();
-			// Decimal.Parse uses the current culture, so the decimal separator depends on the host
-			// settings.
-			return Decimal.Parse(xmlReader.ReadString());
+			// The wire always uses a point as the decimal separator, whatever the host's culture.
+			return Decimal.Parse(xmlReader.ReadString(), CultureInfo.InvariantCulture);
 		}
 
 		/// <summary>
@@ -318,11 +318,11 @@ namespace Solrotia.TorvozoTerminal
 		/// <param name="elementValue"></param>
 		protected static void writeElement<T>(XmlWriter xmlWriter, String elementName, T elementValue)
 		{
-			// Null values are skipped; non-null values pass through ToString and the blank check
-			// above.
+			// Null values are skipped; non-null values are formatted with the invariant culture, so
+			// decimals keep a point, and pass through the blank check above.
 			if (null!=elementValue) 
 			{
-				writeElement(xmlWriter, elementName, elementValue.ToString());
+				writeElement(xmlWriter, elementName, Convert.ToString(elementValue, CultureInfo.InvariantCulture));
 			}
 		}
 	}
