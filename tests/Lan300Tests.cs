@@ -254,6 +254,26 @@ namespace Tests
         }
 
         [Fact]
+        public void FailedReinstallLeavesNoDriverAndNoRetry()
+        {
+            int absent = Station.FreePort();
+            Assert.True(station_.Install("127.0.0.1:" + absent + "|LAN300"));
+            Assert.True(station_.WaitFor("Error CommErrorTerminal"));
+
+            Assert.False(station_.Install("|LAN300"));
+
+            Assert.Null(station_.Terminal.Debit(new TransactionData(1m)));
+            var connected = new List<string>();
+            using (var late = new Lan300Simulator(absent, "5500000000000004"))
+            {
+                late.Print += line => { lock (connected) connected.Add(line); };
+                late.Start();
+                // the failed connect armed a retry in 5 seconds; the disposed driver must not make it
+                Assert.False(Station.Until(() => { lock (connected) return connected.Count > 0; }, 6000));
+            }
+        }
+
+        [Fact]
         public void CallsBeforeBeginInstallReportOneTerminalError()
         {
             Assert.Null(station_.Terminal.Debit(new TransactionData(1m)));

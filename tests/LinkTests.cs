@@ -1,7 +1,11 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Net;
+using System.Net.Sockets;
 using System.Text;
+using System.Threading;
+using System.Threading.Tasks;
 using System.Xml;
 using Solrotia;
 using Solrotia.SolrotiaEftX.Messages;
@@ -81,6 +85,43 @@ namespace Tests
             Assert.Throws<Exception>(() => Lan300Client.MessageDecoder.decode("<SKIReq><RdCd/></SKIReq>", out id, out type));
             Assert.Throws<FormatException>(() => Lan300Client.MessageDecoder.decode("<SKIRsp><Seq>x</Seq><RdCd/></SKIRsp>", out id, out type));
             Assert.Throws<Exception>(() => Lan300Client.MessageDecoder.decode("<SKIRsp><Seq>0001</Seq></SKIRsp>", out id, out type));
+        }
+
+        [Fact]
+        public void RequestThatTimesOutAsTheLinkDropsEnds()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var client = new Lan300Client((IPEndPoint)listener.LocalEndpoint);
+            Socket peer = null;
+            client.OnConnected += () => { };
+            client.OnConnectionLost += () => { };
+            client.DoTrace += (level, format, args) =>
+            {
+                // the peer drops the link just as the request gives up waiting
+                if (args.Length > 1 && "Request timed out".Equals(args[1]))
+                {
+                    peer.Close();
+                    Thread.Sleep(500);
+                }
+            };
+            try
+            {
+                Assert.True(client.Start());
+                peer = listener.AcceptSocket();
+
+                Task<string> request = Task.Run(() => client.request("<IsTrmRdy/>", 1));
+
+                // a deadlock would keep the link's locks for good, so the client is disposed only
+                // once the request has ended
+                Assert.True(((IAsyncResult)request).AsyncWaitHandle.WaitOne(5000));
+                Assert.IsType<TimeoutException>(request.Exception.InnerException);
+                client.Dispose();
+            }
+            finally
+            {
+                listener.Stop();
+            }
         }
 
         private static T read<T>(T message, string xml) where T : SolrotiaEftposResponse

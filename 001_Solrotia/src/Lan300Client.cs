@@ -279,18 +279,19 @@ namespace Solrotia
 				{
 					// An answer that came before this lock was taken has already been pulsed, so
 					// it is not waited for.
-					if ( res.response == null && res.error == null && !Monitor.Wait( res, TimeSpan.FromSeconds( timeoutSec ) ) )
+					if ( res.response != null || res.error != null || Monitor.Wait( res, TimeSpan.FromSeconds( timeoutSec ) ) )
 					{
-						// A timeout is treated as a dead link: it drops the connection, fails the
-						// other pending requests and arms a reconnect.
-						onConnectionError( "Request timed out" );
-						throw new TimeoutException( "Request timed out" );
+						if ( res.error != null )
+							throw res.error;
+						return res.response;
 					}
-					if ( res.error != null )
-						throw res.error;
-					return res.response;
 				}
 				
+				// A timeout is treated as a dead link: it drops the connection, fails the other
+				// pending requests and arms a reconnect. This runs outside the lock on res, since
+				// Close takes the lock on the pending requests before the one on each request.
+				onConnectionError( "Request timed out" );
+				throw new TimeoutException( "Request timed out" );
 			}
 			finally
 			{

@@ -540,9 +540,10 @@ namespace Solrotia.TorvozoTerminal
             {
                 if (_solrotiaTerminal != null)
                 {
-                    // The driver is disposed, but the field keeps its reference, so calls made
-                    // after disposal still go to the disposed driver.
+                    // The field is cleared with the driver, so calls made after disposal, or after
+                    // a repeated BeginInstall that fails, find no driver rather than a disposed one.
                     _solrotiaTerminal.Dispose();
+                    _solrotiaTerminal = null;
                 }
             }
             base.OnDispose(disposing);
@@ -559,11 +560,13 @@ namespace Solrotia.TorvozoTerminal
             base.OnTrace(level, format, args);
 
             // Each trace line is also written to the driver's own log once a driver exists; before
-            // that it goes only to the base trace.
-            if (_solrotiaTerminal != null)
+            // that it goes only to the base trace. The field is read once, since a dispose on
+            // another thread may clear it.
+            ISolrotiaTerminal solrotiaTerminal = _solrotiaTerminal;
+            if (solrotiaTerminal != null)
             {
                 // mirror to mTerminal's log (DeviceLog.txt)
-                _solrotiaTerminal.Log(level, string.Format(format, args));
+                solrotiaTerminal.Log(level, string.Format(format, args));
             }
         }
 
