@@ -65,7 +65,7 @@ namespace Tests
         {
             string dir = Path.GetDirectoryName(typeof(UPTConfig).Assembly.Location);
             string file = Path.Combine(dir, "LoadTest_cfg.xml");
-            File.WriteAllText(file, "<?xml version=\"1.0\"?><Cfg><XmlRespTimeoutSec>7</XmlRespTimeoutSec><Locale>us</Locale>" +
+            File.WriteAllText(file, "<?xml version=\"1.0\"?><!-- test device --><Cfg><XmlRespTimeoutSec>7</XmlRespTimeoutSec><Locale>us</Locale>" +
                 "<UPTEndpoint>127.0.0.1:6300</UPTEndpoint></Cfg>");
             try
             {

@@ -176,7 +176,7 @@ namespace Solrotia.SolrotiaEftX
 		
 		private int flattenPosInXmlStr( string xmlStr, int lineNum, int linePos, string eolDelim )
 		{
-			string [] lines = xmlStr.Split( eolDelim.ToCharArray() );
+			string [] lines = xmlStr.Split( new string[] { eolDelim }, StringSplitOptions.None );
 			// No delimiter was found, so the caller tries the next line-ending style.
 			if ( lines.Length == 1 ) return -1;
 			

@@ -463,9 +463,9 @@ namespace Solrotia.TorvozoTerminal
 
             // first child always root
             XmlNode nParam = xDoc.FirstChild;
-            // Skips a leading non-element node, such as an XML declaration, so that nParam is the
-            // root element; only one node is skipped.
-            if (nParam != null && nParam.NodeType != XmlNodeType.Element)
+            // Skips the leading non-element nodes, such as an XML declaration and comments, so
+            // that nParam is the root element.
+            while (nParam != null && nParam.NodeType != XmlNodeType.Element)
             {
                 nParam = nParam.NextSibling;
             }
@@ -473,12 +473,12 @@ namespace Solrotia.TorvozoTerminal
             // next child has the actual parameters
             if (nParam != null) nParam = nParam.FirstChild;
             // Each child element of the root becomes a parameter named after its tag, with its
-            // inner XML as the value; comment or text nodes among them are passed on too and end
+            // text as the value; comment or text nodes among them are passed on too and end
             // up in the unknown-parameter branch.
             while (nParam != null)
             {
                 DoTrace(TraceLevel.Verbose, "TorvozoTerminal:Config.LoadParameters(): '{0}' = '{1}'", nParam.Name, escapeString(nParam.InnerXml));
-                SetParameter(new Parameter(nParam.Name, nParam.InnerXml));
+                SetParameter(new Parameter(nParam.Name, nParam.InnerText));
                 nParam = nParam.NextSibling;
             }
         }
