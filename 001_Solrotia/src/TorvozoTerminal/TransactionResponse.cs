@@ -1,5 +1,4 @@
 using System;
-using System.Globalization;
 using System.IO;
 using System.Xml;
 
@@ -68,9 +67,9 @@ namespace Solrotia.TorvozoTerminal
 							operatorDisplayText = readElementAsString(reader);
 							break;
 						case TAG_AMOUNT:
-							// Parsed with the invariant culture, like the timestamp, so the
+							// Read with the invariant culture, like the timestamp, so the
 							// decimal separator does not depend on the machine.
-							amount = decimal.Parse(readElementAsString(reader), CultureInfo.InvariantCulture);
+							amount = readElementAsDecimal(reader);
 							break;
 						case TAG_REJECTIONCODE:
 							rejectionCode = readElementAsInt(reader);
@@ -85,7 +84,7 @@ namespace Solrotia.TorvozoTerminal
 							foreignCurrencyAbbreviation = readElementAsString(reader);
 							break;
 						case TAG_FOREIGNCURRENCYAMOUNT:
-							foreignCurrencyAmount = decimal.Parse(readElementAsString(reader), CultureInfo.InvariantCulture);
+							foreignCurrencyAmount = readElementAsDecimal(reader);
 							break;
 						case TAG_SERVICECODE:
 							serviceCode = readElementAsString(reader);
